@@ -10,11 +10,10 @@ using Vintagestory.API.Client;
 namespace ObdaNix;
 
 public class GuiElementColoredIcon(
-    ICoreClientAPI clientApi,
     IMapFilterDialogContext dialogContext,
     string icon,
     double[] colorRgba,
-    ElementBounds bounds) : GuiElement(clientApi, bounds)
+    ElementBounds bounds) : GuiElement(dialogContext.ClientApi, bounds)
 {
     private readonly IMapFilterDialogContext dialogContext = dialogContext;
     private readonly string icon = icon;
