@@ -89,18 +89,10 @@ public class GuiComposer
     }
 
     /// <summary>The background is not drawn.</summary>
-    public GuiComposer AddShadedDialogBG(ElementBounds bounds, bool withTitleBar = true, double strokeWidth = 5, float alpha = 0.75f)
-    {
-        parents.Peek().Adopt(bounds);
-        return this;
-    }
+    public GuiComposer AddShadedDialogBG(ElementBounds bounds, bool withTitleBar = true, double strokeWidth = 5, float alpha = 0.75f) => this;
 
     /// <summary>The inset is not drawn.</summary>
-    public GuiComposer AddInset(ElementBounds bounds, int depth = 4, float brightness = 0.85f)
-    {
-        parents.Peek().Adopt(bounds);
-        return this;
-    }
+    public GuiComposer AddInset(ElementBounds bounds, int depth = 4, float brightness = 0.85f) => this;
 
     public GuiComposer AddDialogTitleBar(string text, Action onClose) =>
         AddInteractiveElement(new GuiElementDialogTitleBar(api, text, onClose, ElementBounds.Fixed(0, 0, 0, GuiStyle.TitleBarHeight)));
