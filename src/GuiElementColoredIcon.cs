@@ -58,7 +58,7 @@ public class GuiElementColoredIcon(
     public override void RenderInteractiveElements(float deltaTime)
     {
         // Draw the icon at the bounds
-        if (iconTexture.TextureId <= 0)
+        if (iconTexture == null || iconTexture.TextureId <= 0)
         {
             return;
         }
@@ -78,7 +78,7 @@ public class GuiElementColoredIcon(
     public override void Dispose()
     {
         base.Dispose();
-        iconTexture.Dispose();
+        iconTexture?.Dispose();
         GC.SuppressFinalize(this);
     }
 }

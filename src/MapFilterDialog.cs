@@ -64,6 +64,10 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
     /// Id of the pending one-second refresh callback, or null when none is queued.
     /// </summary>
     private long? tickCallbackId;
+    /// <summary>
+    /// Id of the pending step of the centering chain, so closing can cancel it.
+    /// </summary>
+    private long? centeringCallbackId;
 
     private int RowItemCount => ObdaNixModSystem.Config?.MapFilterBottomIconCount ?? 12;
     /// <summary>
@@ -179,8 +183,14 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
 
     private void OnShouldClose()
     {
-        // Clearing the flag lets the next open start a new centering chain.
+        // Cancelling the pending step and clearing the flag lets the next open start a new
+        // centering chain.
         this.isCentering = false;
+        if (this.centeringCallbackId.HasValue)
+        {
+            this.ClientApi.Event.UnregisterCallback(this.centeringCallbackId.Value);
+            this.centeringCallbackId = null;
+        }
         if (this.tickCallbackId.HasValue)
         {
             this.ClientApi.Event.UnregisterCallback(this.tickCallbackId.Value);
@@ -467,7 +477,7 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
         }
 
         this.isCentering = true;
-        _ = this.ClientApi.Event.RegisterCallback(_ =>
+        this.centeringCallbackId = this.ClientApi.Event.RegisterCallback(_ =>
         {
             if (this.IsOpened() && this.SelectedWaypointGroup != null)
             {
@@ -488,7 +498,7 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
                 }
 
                 // Set the events rolling again, but give it just a little delay to make sure it doesn't take instantly
-                _ = this.ClientApi.Event.RegisterCallback(_ => this.StartCenteringCallback_Internal(), 100);
+                this.centeringCallbackId = this.ClientApi.Event.RegisterCallback(_ => this.StartCenteringCallback_Internal(), 100);
             }
             else
             {
@@ -521,7 +531,7 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
             }
 
             // Set the events rolling again, but give it just a little delay to make sure it doesn't take instantly
-            _ = this.ClientApi.Event.RegisterCallback(_ => this.StartCenteringCallback_Internal(), 100);
+            this.centeringCallbackId = this.ClientApi.Event.RegisterCallback(_ => this.StartCenteringCallback_Internal(), 100);
         }
         else
         {

@@ -420,6 +420,7 @@ public static class WaypointGroupGuiBuilder
             {
                 context.EnableGroup(waypointGroup);
             }
+            context.RenderLegendContent();
         }, 0);
     }
 

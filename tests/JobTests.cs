@@ -120,9 +120,11 @@ public class JobTests
     public void Job06_LeftClickOnAGroupIconHidesAndShowsItOnTheMap()
     {
         using var game = new Game();
+        game.Press(game.FocusOf("Copper"));
         game.Press(game.VisibilityOf("Copper"));
         Assert.Equal(["Home 100", "Iron ore -300", "Trader 512"], game.Drawn);
         Assert.True(((GuiElementToggleButton)game.VisibilityOf("Copper")).On);
+        Assert.Equal("Copper (0/3)", game.Labels[0]);
 
         game.Press(game.VisibilityOf("Copper"));
         Assert.Equal(6, game.Drawn.Count);

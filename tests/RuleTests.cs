@@ -3,6 +3,7 @@
  */
 using ObdaNix.InstanceUtils;
 using ObdaNix.Utils;
+using Vintagestory.API.Client;
 using Vintagestory.API.MathTools;
 using static ObdaNix.Tests.Game;
 
@@ -107,6 +108,16 @@ public class RuleTests
         game.Host.RunFrames(1.1f);
         Assert.Null(((MapFilterDialog)game.Panel).SelectedWaypointGroup);
         Assert.Equal("Copper (2)", game.Labels[0]);
+    }
+
+    [Fact]
+    public void ColoredIcon_WithNoSizeIsNeitherDrawnNorFailsOnDispose()
+    {
+        using var game = new Game();
+        var icon = new GuiElementColoredIcon((IMapFilterDialogContext)game.Panel, "wpX", [1, 1, 1, 1], ElementBounds.Fixed(0, 0, 0, 0));
+        icon.ComposeElements(null, null);
+        icon.RenderInteractiveElements(0.016f);
+        icon.Dispose();
     }
 
     [Fact]

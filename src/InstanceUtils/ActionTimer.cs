@@ -2,7 +2,7 @@
  * Times nested actions with a stack of stopwatches. Begin pushes a stopwatch, End pops the
  * innermost one, stops it and records a log line, and Run wraps a delegate in a Begin/End pair.
  * Calls must be balanced, because End throws when no action is open. Log lines are added as
- * actions finish, so inner actions come before the outer one until GetStack reverses them.
+ * actions finish, so inner actions come before the outer one; GetStack returns them reversed.
  */
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -52,8 +52,7 @@ public class ActionTimer
 
     public string GetStack()
     {
-        logStack.Reverse();
-        return logStack.ToJoinedString("\n");
+        return Enumerable.Reverse(logStack).ToJoinedString("\n");
     }
 
     public void Run(Action measuredAction, string actionName)
