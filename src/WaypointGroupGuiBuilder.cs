@@ -403,14 +403,14 @@ public static class WaypointGroupGuiBuilder
     {
         // The change runs in a zero-delay callback instead of inside the click handler.
         // HiddenPositions is cleared in both directions, so a group toggle shows or hides all of
-        // its positions together; DisableGroup and EnableGroup are called with their default
-        // saveSettings.
+        // its positions together. DisableGroup and EnableGroup do not recompose, so the panel is
+        // rebuilt once, after the focus change.
         context.ClientApi.Event.RegisterCallback(_ =>
         {
             waypointGroup.HiddenPositions.Clear();
             if (isToggled)
             {
-                context.DisableGroup(waypointGroup);
+                context.DisableGroup(waypointGroup, saveSettings: false);
                 if (context.SelectedWaypointGroup?.IsSimilar(waypointGroup) == true)
                 {
                     context.SetFocus(null, waypointGroup.Positions.Count, key);
@@ -418,7 +418,7 @@ public static class WaypointGroupGuiBuilder
             }
             else
             {
-                context.EnableGroup(waypointGroup);
+                context.EnableGroup(waypointGroup, saveSettings: false);
             }
             context.RenderLegendContent();
         }, 0);
