@@ -246,9 +246,9 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
             EnumButtonStyle.Small);
 
         // Sorting bounds
-        string[] names = [.. sortOptions.Select(x => x.Item1.ToString())];
-        string[] values = [.. sortOptions.Select(x => x.Item1.GetTranslation())];
-        int index = sortOptions.IndexOf(x => x.Item1 == this.sortOption);
+        string[] names = [.. sortOptions.Select(x => x.option.ToString())];
+        string[] values = [.. sortOptions.Select(x => x.option.GetTranslation())];
+        int index = sortOptions.IndexOf(x => x.option == this.sortOption);
 
         // Legend bounds
         double fullHeight = this.ClientApi.Gui.WindowBounds.InnerHeight / 2;
@@ -419,7 +419,7 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
     private void SetSortOptionByString(string value, bool recomposeGui = true)
     {
         // Single throws unless exactly one sort option's name matches the code.
-        this.sortOption = ObdaNixModSystem.GetSortOptions().Single(x => x.Item1.ToString() == value).Item1;
+        this.sortOption = ObdaNixModSystem.GetSortOptions().Single(x => x.option.ToString() == value).option;
 
         if (recomposeGui)
         {
