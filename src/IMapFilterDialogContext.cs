@@ -18,13 +18,13 @@ public interface IMapFilterDialogContext
 
     IDictionary<string, int> GroupFocusIndices { get; }
 
-    void DisableGroup(WaypointGroup waypointGroup, bool saveSettings = true);
+    void DisableGroup(WaypointGroup waypointGroup, bool recomposeGui = true);
 
     void RenderLegendContent();
 
     void UpdateMapCenter(WaypointGroup waypointGroup, int index);
 
-    void EnableGroup(WaypointGroup waypointGroup, bool saveSettings = true);
+    void EnableGroup(WaypointGroup waypointGroup, bool recomposeGui = true);
 
     void StartCenteringCallback();
 

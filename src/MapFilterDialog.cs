@@ -109,8 +109,8 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
     void IMapFilterDialogContext.RenderLegendContent() => this.RenderLegendContent();
     void IMapFilterDialogContext.UpdateMapCenter(WaypointGroup waypointGroup, int index) => this.UpdateMapCenter(waypointGroup, index);
     void IMapFilterDialogContext.StartCenteringCallback() => this.StartCenteringCallback();
-    void IMapFilterDialogContext.DisableGroup(WaypointGroup waypointGroup, bool saveSettings) => ObdaNixModSystem.DisableWaypointGroup(waypointGroup, saveSettings);
-    void IMapFilterDialogContext.EnableGroup(WaypointGroup waypointGroup, bool saveSettings) => ObdaNixModSystem.EnableWaypointGroup(waypointGroup, saveSettings);
+    void IMapFilterDialogContext.DisableGroup(WaypointGroup waypointGroup, bool recomposeGui) => ObdaNixModSystem.DisableWaypointGroup(waypointGroup, recomposeGui);
+    void IMapFilterDialogContext.EnableGroup(WaypointGroup waypointGroup, bool recomposeGui) => ObdaNixModSystem.EnableWaypointGroup(waypointGroup, recomposeGui);
 
     /// <summary>
     /// With a null key only the selection changes and any stored index is kept; either way the map

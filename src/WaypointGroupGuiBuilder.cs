@@ -341,7 +341,7 @@ public static class WaypointGroupGuiBuilder
 
     /// <summary>
     /// One icon toggle of the grid. Its handler acts on every group with that icon at once and
-    /// passes saveSettings false.
+    /// passes recomposeGui false.
     /// </summary>
     private static void DrawIcon(
         IMapFilterDialogContext context,
@@ -363,7 +363,7 @@ public static class WaypointGroupGuiBuilder
                 waypointGroups.Where(x => x.Icon == icon).Foreach(x =>
                 {
                     x.HiddenPositions.Clear();
-                    context.DisableGroup(x, saveSettings: false);
+                    context.DisableGroup(x, recomposeGui: false);
                     if (context.SelectedWaypointGroup?.IsSimilar(x) == true)
                     {
                         context.SetFocus(null, x.Positions.Count, x.Key);
@@ -377,7 +377,7 @@ public static class WaypointGroupGuiBuilder
                 waypointGroups.Where(x => x.Icon == icon).Foreach(x =>
                 {
                     x.HiddenPositions.Clear();
-                    context.EnableGroup(x, saveSettings: false);
+                    context.EnableGroup(x, recomposeGui: false);
                 });
             }
             context.ClientApi.Event.RegisterCallback(_ => context.RenderLegendContent(), 0);
@@ -410,7 +410,7 @@ public static class WaypointGroupGuiBuilder
             waypointGroup.HiddenPositions.Clear();
             if (isToggled)
             {
-                context.DisableGroup(waypointGroup, saveSettings: false);
+                context.DisableGroup(waypointGroup, recomposeGui: false);
                 if (context.SelectedWaypointGroup?.IsSimilar(waypointGroup) == true)
                 {
                     context.SetFocus(null, waypointGroup.Positions.Count, key);
@@ -418,7 +418,7 @@ public static class WaypointGroupGuiBuilder
             }
             else
             {
-                context.EnableGroup(waypointGroup, saveSettings: false);
+                context.EnableGroup(waypointGroup, recomposeGui: false);
             }
             context.RenderLegendContent();
         }, 0);
@@ -577,7 +577,7 @@ public static class WaypointGroupGuiBuilder
         if (waypointGroup.HiddenPositions.Count == waypointGroup.Positions.Count)
         {
             waypointGroup.HiddenPositions.Clear();
-            context.DisableGroup(waypointGroup, saveSettings: false);
+            context.DisableGroup(waypointGroup, recomposeGui: false);
         }
         // If the hidden position held focus, focus moves to the no-focus index. The -1 default
         // keeps a missing entry from matching any position.
@@ -603,7 +603,7 @@ public static class WaypointGroupGuiBuilder
                     waypointGroup.HiddenPositions.Add(otherPosition);
                 }
             }
-            context.EnableGroup(waypointGroup, saveSettings: false);
+            context.EnableGroup(waypointGroup, recomposeGui: false);
         }
     }
 
