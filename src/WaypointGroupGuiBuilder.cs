@@ -90,10 +90,10 @@ public static class WaypointGroupGuiBuilder
         var allButtonBounds = ElementBounds.Fixed(0, positionY + 4, context.ContentWidth / 2 - 2, 16);
         // Each button takes half the content width less 2, and the second sits right of the first
         // by ButtonPadding. Both handlers act only on press.
-        var allOffButton = new GuiElementToggleButton(context.ClientApi, "", Lang.Get("obdanix:waypoint-icons-toggle-all-on"), CairoFont.SmallButtonText(EnumButtonStyle.Normal), b => WaypointGroups_OnEnableAll(context, b), allButtonBounds, false);
-        container.Add(allOffButton);
-        var allOnButton = new GuiElementToggleButton(context.ClientApi, "", Lang.Get("obdanix:waypoint-icons-toggle-all-off"), CairoFont.SmallButtonText(EnumButtonStyle.Normal), b => WaypointGroups_OnDisableAll(context, b), allButtonBounds.RightCopy(context.ButtonPadding), false);
-        container.Add(allOnButton);
+        var showAllButton = new GuiElementToggleButton(context.ClientApi, "", Lang.Get("obdanix:waypoint-icons-toggle-all-on"), CairoFont.SmallButtonText(EnumButtonStyle.Normal), b => WaypointGroups_OnEnableAll(context, b), allButtonBounds, false);
+        container.Add(showAllButton);
+        var hideAllButton = new GuiElementToggleButton(context.ClientApi, "", Lang.Get("obdanix:waypoint-icons-toggle-all-off"), CairoFont.SmallButtonText(EnumButtonStyle.Normal), b => WaypointGroups_OnDisableAll(context, b), allButtonBounds.RightCopy(context.ButtonPadding), false);
+        container.Add(hideAllButton);
     }
     #endregion
 
@@ -140,17 +140,17 @@ public static class WaypointGroupGuiBuilder
     {
         // The group's integer colour goes through hex to a double array, the form
         // CairoFont.WithColor takes.
-        var realColor = ColorUtil.Hex2Doubles(ColorUtil.Int2Hex(waypointGroup.Color));
+        var groupColor = ColorUtil.Hex2Doubles(ColorUtil.Int2Hex(waypointGroup.Color));
         // Icon names are wp plus the icon with its first letter upper-cased; the sub-rows and the
         // icon grid use the same rule.
-        var realKey = "wp" + StringUtil.UcFirst(waypointGroup.Icon);
+        var iconName = "wp" + StringUtil.UcFirst(waypointGroup.Icon);
         
         // Row layout: a square visibility button of side RowItemHeight, a square focus button
         // after RowItemPadding, then the label with a wide fixed width of 2500.
-        var tabWidth = bounds.FlatCopy().WithFixedWidth(context.RowItemHeight);
-        container.Add(CreateGroupVisibilityButton(context, waypointGroup, realKey, realColor, tabWidth, key));
+        var toggleBounds = bounds.FlatCopy().WithFixedWidth(context.RowItemHeight);
+        container.Add(CreateGroupVisibilityButton(context, waypointGroup, iconName, groupColor, toggleBounds, key));
         var isGroupDisabled = ObdaNixModSystem.IsWaypointGroupDisabled(waypointGroup);
-        var focusBounds = tabWidth.RightCopy(context.RowItemPadding).WithFixedWidth(context.RowItemHeight);
+        var focusBounds = toggleBounds.RightCopy(context.RowItemPadding).WithFixedWidth(context.RowItemHeight);
         AddFocusButtonAndIcon(context, container, waypointGroup, focusBounds, key, isGroupDisabled);
         
         string labelText = GetGroupLabelText(context, waypointGroup, key);
@@ -171,7 +171,7 @@ public static class WaypointGroupGuiBuilder
         string key)
     {
         bool isGroupFocused = context.SelectedWaypointGroup?.IsSimilar(waypointGroup) == true;
-        var realKey = "wp" + StringUtil.UcFirst(waypointGroup.Icon);
+        var iconName = "wp" + StringUtil.UcFirst(waypointGroup.Icon);
 
         for (int i = 0; i < waypointGroup.Positions.Count; i++)
         {
@@ -182,8 +182,8 @@ public static class WaypointGroupGuiBuilder
             bounds = bounds.BelowCopy(0, context.RowItemPadding);
             
             // Sub-rows are indented by one RowItemHeight relative to the group row.
-            var subTabWidth = bounds.FlatCopy().WithFixedOffset(context.RowItemHeight, 0).WithFixedWidth(context.RowItemHeight);
-            var subFocusBounds = subTabWidth.RightCopy(context.RowItemPadding).WithFixedWidth(context.RowItemHeight);
+            var subToggleBounds = bounds.FlatCopy().WithFixedOffset(context.RowItemHeight, 0).WithFixedWidth(context.RowItemHeight);
+            var subFocusBounds = subToggleBounds.RightCopy(context.RowItemPadding).WithFixedWidth(context.RowItemHeight);
 
             // A position counts as hidden when it is in HiddenPositions or the whole group is
             // disabled, because every disable path here clears HiddenPositions first.
@@ -191,20 +191,20 @@ public static class WaypointGroupGuiBuilder
             // A missing focus entry reads as 0, so the first position shows as focused when this
             // group is selected without a stored index.
             bool isPositionFocused = isGroupFocused && GetFocusIndex(context, key, 0) == i;
-            var realColor = ColorUtil.Hex2Doubles(ColorUtil.Int2Hex(waypointGroup.Color));
+            var groupColor = ColorUtil.Hex2Doubles(ColorUtil.Int2Hex(waypointGroup.Color));
             // Focus marker colour: the focus colour for the focused position, otherwise very
             // dimmed when hidden and dimmed when visible.
-            var realColor2 = ColorUtil.Hex2Doubles(isHidden ? context.VeryDimmedColorHex : context.DimmedColorHex);
-            var realColor3 = ColorUtil.Hex2Doubles(context.FocusColorHex);
+            var markerColor = ColorUtil.Hex2Doubles(isHidden ? context.VeryDimmedColorHex : context.DimmedColorHex);
+            var focusColor = ColorUtil.Hex2Doubles(context.FocusColorHex);
 
             // On mirrors isHidden, so toggling on hides the position and toggling off shows it
             // again.
-            var buttonPositionToggle = new GuiElementToggleButton(context.ClientApi, "", "", CairoFont.WhiteDetailText().WithColor(realColor), b => OnIndividualVisibilityToggled(context, waypointGroup, position, b, index, key), subTabWidth, true)
+            var buttonPositionToggle = new GuiElementToggleButton(context.ClientApi, "", "", CairoFont.WhiteDetailText().WithColor(groupColor), b => OnIndividualVisibilityToggled(context, waypointGroup, position, b, index, key), subToggleBounds, true)
             {
                 On = isHidden,
             };
 
-            var hoverBounds = new GuiElementRightClickableToggleButton(context.ClientApi, "", "", CairoFont.WhiteDetailText().WithColor(isPositionFocused ? realColor3 : realColor2), b =>
+            var positionFocusButton = new GuiElementRightClickableToggleButton(context.ClientApi, "", "", CairoFont.WhiteDetailText().WithColor(isPositionFocused ? focusColor : markerColor), b =>
             {
                 // Clicking the focused position passes a null group and the position count, the
                 // no-focus index; clicking any other position focuses it. Both cases then recentre
@@ -232,9 +232,9 @@ public static class WaypointGroupGuiBuilder
             var displayValues = $"#{i + 1}: {(int)position.X}, {(int)position.Y}, {(int)position.Z} ({(int)distance}m)";
 
             container.Add(buttonPositionToggle);
-            container.Add(new GuiElementColoredIcon(context, realKey, realColor, subTabWidth));
-            container.Add(hoverBounds);
-            container.Add(new GuiElementColoredIcon(context, "wpX", isPositionFocused ? realColor3 : realColor2, subFocusBounds));
+            container.Add(new GuiElementColoredIcon(context, iconName, groupColor, subToggleBounds));
+            container.Add(positionFocusButton);
+            container.Add(new GuiElementColoredIcon(context, "wpX", isPositionFocused ? focusColor : markerColor, subFocusBounds));
             container.Add(new GuiElementStaticText(context.ClientApi, displayValues, EnumTextOrientation.Left, subFocusBounds.RightCopy(context.RowItemPadding).WithFixedHeight(context.RowItemHeight).WithFixedWidth(2500), CairoFont.WhiteDetailText()));
         }
     }
@@ -280,7 +280,7 @@ public static class WaypointGroupGuiBuilder
         var focusIndex = GetFocusIndex(context, key, 0);
         // The focus colour is used only when this group is selected and the stored index points at
         // a real position; an index equal to the count means nothing is focused.
-        var realColorHex = isGroupFocused && focusIndex < waypointGroup.Positions.Count 
+        var markerColorHex = isGroupFocused && focusIndex < waypointGroup.Positions.Count 
             ? context.FocusColorHex 
             : isGroupDisabled ? context.VeryDimmedColorHex : context.DimmedColorHex;
         
@@ -288,7 +288,7 @@ public static class WaypointGroupGuiBuilder
             context.ClientApi,
             "",
             "",
-            CairoFont.WhiteDetailText().WithColor(ColorUtil.Hex2Doubles(realColorHex)),
+            CairoFont.WhiteDetailText().WithColor(ColorUtil.Hex2Doubles(markerColorHex)),
             b => OnFocusButtonClicked(context, waypointGroup, b, key),
             bounds,
             b => 
@@ -303,7 +303,7 @@ public static class WaypointGroupGuiBuilder
         { Enabled = !isGroupDisabled };
         
         container.Add(focusButton);
-        container.Add(new GuiElementColoredIcon(context, "wpX", ColorUtil.Hex2Doubles(realColorHex), bounds));
+        container.Add(new GuiElementColoredIcon(context, "wpX", ColorUtil.Hex2Doubles(markerColorHex), bounds));
     }
 
     /// <summary>
@@ -351,10 +351,10 @@ public static class WaypointGroupGuiBuilder
         double positionX,
         double positionY)
     {
-        var realKey = "wp" + StringUtil.UcFirst(icon);
+        var iconName = "wp" + StringUtil.UcFirst(icon);
         var iconBounds = ElementBounds.Fixed(positionX, positionY, context.IconListItemHeight, context.IconListItemHeight);
         
-        var button = new GuiElementToggleButton(context.ClientApi, realKey, "", CairoFont.WhiteDetailText(), isToggled =>
+        var button = new GuiElementToggleButton(context.ClientApi, iconName, "", CairoFont.WhiteDetailText(), isToggled =>
         {
             if (isToggled)
             {
