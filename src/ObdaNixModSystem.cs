@@ -91,12 +91,12 @@ public class ObdaNixModSystem : ModSystem
     /// Matches on title, icon and colour only, so a single waypoint finds the disabled group it
     /// belongs to.
     /// </summary>
-    public static WaypointGroup GetDisabledWaypointGroup(Waypoint waypointGroup)
+    public static WaypointGroup GetDisabledWaypointGroup(Waypoint waypoint)
     {
-        if (waypointGroup == null)
+        if (waypoint == null)
             return null;
 
-        return instance.disabledWaypointGroups.SingleOrDefault(f => f.IsSimilar(waypointGroup));
+        return instance.disabledWaypointGroups.SingleOrDefault(f => f.IsSimilar(waypoint));
     }
     public static WaypointGroup GetDisabledWaypointGroup(WaypointGroup waypointGroup)
     {
@@ -112,12 +112,12 @@ public class ObdaNixModSystem : ModSystem
 
         return GetDisabledWaypointGroup(waypointGroup) != null;
     }
-    public static bool IsWaypointGroupDisabled(Waypoint waypointGroup)
+    public static bool IsWaypointGroupDisabled(Waypoint waypoint)
     {
-        if (waypointGroup == null)
+        if (waypoint == null)
             return false;
 
-        return GetDisabledWaypointGroup(waypointGroup) != null;
+        return GetDisabledWaypointGroup(waypoint) != null;
     }
     /// <summary>
     /// Removes the stored similar entry, which may be a different object from the one passed. The

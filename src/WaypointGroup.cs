@@ -32,11 +32,11 @@ public class WaypointGroup
                Icon == group.Icon &&
                Color == group.Color;
     }
-    public bool IsSimilar(Waypoint group)
+    public bool IsSimilar(Waypoint waypoint)
     {
-        return Title == group.Title &&
-               Icon == group.Icon &&
-               Color == group.Color;
+        return Title == waypoint.Title &&
+               Icon == waypoint.Icon &&
+               Color == waypoint.Color;
     }
 
     public string Key => $"{Title}_{Icon}_{Color}";

@@ -248,7 +248,7 @@ public class JobTests
         Assert.Equal(6, game.Drawn.Count);
         Assert.Equal(1, slow.Renders);
         var log = lines.Single(l => l.Contains("Aggregated time measurement"));
-        Assert.Matches(@"\n Render Waypoints: \d+ms\n   GetDisabledWaypointGroups: \d+ms", log);
+        Assert.Matches(@"\n Render Waypoints: \d+ms\n   GetDisabledWaypointComponents: \d+ms", log);
 
         game.Layer.Active = false;
         Assert.Empty(game.Drawn);

@@ -40,8 +40,8 @@ public class ActionTimer
         actionState.Stopwatch.Stop();
 
         // The prefix is built from the number of actions still open, so deeper actions get a
-        // longer prefix, e.g. GetDisabledWaypointGroups ending at 3ms inside Render Waypoints is
-        // written at depth 1 as " GetDisabledWaypointGroups: 3ms".
+        // longer prefix, e.g. GetDisabledWaypointComponents ending at 3ms inside Render Waypoints
+        // is written at depth 1 as " GetDisabledWaypointComponents: 3ms".
         var logMessage = $"{"  ".Repeat(actionStack.Count)} {actionState.Name}: {actionState.Stopwatch.ElapsedMilliseconds}ms";
         logStack.Add(logMessage);
 

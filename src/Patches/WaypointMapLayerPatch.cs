@@ -37,46 +37,46 @@ internal class WaypointMapLayerPatch
             return true;
         }
 
-        var at = new InstanceUtils.ActionTimer();
+        var actionTimer = new InstanceUtils.ActionTimer();
 
-        at.Begin("Render Waypoints");
+        actionTimer.Begin("Render Waypoints");
 
         var waypointMapComponents = ___wayPointComponents
             .OfType<WaypointMapComponent>()
             .ToList();
 
         // Timed as an action nested under Render Waypoints, so it is logged at one deeper level.
-        var waypointsDisabled = at.Run(() => GetDisabledWaypointGroups(waypointMapComponents), "GetDisabledWaypointGroups");
+        var disabledComponents = actionTimer.Run(() => GetDisabledWaypointComponents(waypointMapComponents), "GetDisabledWaypointComponents");
 
         RenderOtherComponents(___wayPointComponents, mapElem, dt);
 
-        RenderEnabledWaypoints(mapElem, dt, waypointMapComponents, waypointsDisabled);
+        RenderEnabledWaypoints(mapElem, dt, waypointMapComponents, disabledComponents);
 
-        at.End();
+        actionTimer.End();
 
-        ObdaNixModSystem.LogTimerAggregated(at);
+        ObdaNixModSystem.LogTimerAggregated(actionTimer);
 
         // False stops the game's Render from drawing the waypoints a second time.
         return false;
     }
 
-    private static void RenderEnabledWaypoints(GuiElementMap mapElem, float dt, List<WaypointMapComponent> waypointMapComponents, List<WaypointMapComponent> waypointsDisabled)
+    private static void RenderEnabledWaypoints(GuiElementMap mapElem, float dt, List<WaypointMapComponent> waypointMapComponents, List<WaypointMapComponent> disabledComponents)
     {
         var waypointGroups = ObdaNixModSystem.GetWaypointsGroupsState();
 
         // A component matched by several disabled groups appears more than once in
-        // waypointsDisabled, but Except treats that list as a set, so the duplicates change
+        // disabledComponents, but Except treats that list as a set, so the duplicates change
         // nothing.
         var waypointMapComponentsEnabled = waypointMapComponents
-            .Except(waypointsDisabled);
+            .Except(disabledComponents);
 
         foreach (var enabledComponent in waypointMapComponentsEnabled)
         {
-            var extractWaypoint = ExtractWaypoint(enabledComponent);
+            var waypoint = ExtractWaypoint(enabledComponent);
 
             // A waypoint outside every disabled group is still skipped when a similar group lists
             // its exact position as hidden.
-            if (waypointGroups.Any(g => g.IsSimilar(extractWaypoint) && g.HiddenPositions.Any(hp => hp.Equals(extractWaypoint.Position))))
+            if (waypointGroups.Any(g => g.IsSimilar(waypoint) && g.HiddenPositions.Any(hp => hp.Equals(waypoint.Position))))
             {
                 continue;
             }
@@ -85,7 +85,7 @@ internal class WaypointMapLayerPatch
         }
     }
 
-    private static List<WaypointMapComponent> GetDisabledWaypointGroups(List<WaypointMapComponent> waypointMapComponents)
+    private static List<WaypointMapComponent> GetDisabledWaypointComponents(List<WaypointMapComponent> waypointMapComponents)
     {
         var list = new List<WaypointMapComponent>(waypointMapComponents.Count);
 
