@@ -28,7 +28,7 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
     public const string WaypointLegendContainerKey = "waypoint-legend-container";
     public const string WaypointIconsContainerKey = "waypoint-icons-container";
     public const string WaypointIconsSortingKey = "waypoint-icons-sort-sorting";
-    public const string WaypointIconsSearchText = "waypoint-icons-filter-search-input";
+    public const string WaypointIconsSearchTextKey = "waypoint-icons-filter-search-input";
     public const string WaypointScrollbarKey = "waypoint-scrollbar";
 
     public const double RowItemHeight = 24;
@@ -267,7 +267,7 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
             .AddShadedDialogBG(inset, false, 5.0, 0.75f)
             .AddDialogTitleBar(Lang.Get("obdanix:maplayer-waypoints"), this.OnShouldClose)
             .BeginChildElements(inset.WithFixedPosition(0.0, GuiStyle.TitleBarHeight)) // Indent a bit so the title bar bg peeks through
-            .AddInteractiveElement(textInput, WaypointIconsSearchText) // Display the search text box
+            .AddInteractiveElement(textInput, WaypointIconsSearchTextKey) // Display the search text box
             .AddInteractiveElement(searchClearButton)
             .AddDropDown(
                 names,
@@ -293,7 +293,7 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
         this.RenderLegendContent(timer);
         // The freshly composed text input starts empty, so the stored search text is written back
         // into it.
-        this.SingleComposer.GetTextInput(WaypointIconsSearchText).SetValue(this.searchText);
+        this.SingleComposer.GetTextInput(WaypointIconsSearchTextKey).SetValue(this.searchText);
         this.SingleComposer.Enabled = true;
         if (avoidFocus)
         {

@@ -48,7 +48,7 @@ public class JobTests
         Assert.Equal(
             ["Waypoints", "x", "By name", .. SampleLabels, "Show or hide by icon", "Show all", "Hide all"],
             composer.AllElements().OfType<GuiElementTextBase>().Select(t => t.Text).Where(t => t != ""));
-        Assert.Equal("Search waypoints", composer.GetTextInput(MapFilterDialog.WaypointIconsSearchText).PlaceHolderText);
+        Assert.Equal("Search waypoints", composer.GetTextInput(MapFilterDialog.WaypointIconsSearchTextKey).PlaceHolderText);
         Assert.NotNull(composer.GetScrollbar(MapFilterDialog.WaypointScrollbarKey));
         Assert.Equal(["wpHome", "wpPick", "", ""], game.Container(MapFilterDialog.WaypointIconsContainerKey).Elements.OfType<GuiElementToggleButton>().Select(b => b.Icon));
 
@@ -85,13 +85,13 @@ public class JobTests
     public void Job04_SearchFiltersIgnoringCaseSpacesAndPunctuationUntilCleared()
     {
         using var game = new Game();
-        var search = game.Panel.SingleComposer.GetTextInput(MapFilterDialog.WaypointIconsSearchText);
+        var search = game.Panel.SingleComposer.GetTextInput(MapFilterDialog.WaypointIconsSearchTextKey);
         search.SetValue(" iRON-o r");
         game.Host.RunFrames(0.1f);
         Assert.Equal(["Iron ore"], game.Labels);
 
         game.Press(game.Panel.SingleComposer.Elements.OfType<GuiElementTextButton>().Single());
-        Assert.Equal("", game.Panel.SingleComposer.GetTextInput(MapFilterDialog.WaypointIconsSearchText).GetText());
+        Assert.Equal("", game.Panel.SingleComposer.GetTextInput(MapFilterDialog.WaypointIconsSearchTextKey).GetText());
         Assert.Equal(SampleLabels, game.Labels);
     }
 
