@@ -73,7 +73,7 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
     /// <summary>
     /// With the default 12 items: 24*12 + 11*2 + 32 = 342.
     /// </summary>
-    public double ContentWidth => (RowItemHeight * RowItemCount) + ((RowItemCount - 1) * 2) + 32;
+    public double ContentWidth => (RowItemHeight * RowItemCount) + ((RowItemCount - 1) * RowItemPadding) + 32;
 
     public override bool PrefersUngrabbedMouse => true;
     public override string ToggleKeyCombinationCode => null;
@@ -254,12 +254,12 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
         double fullHeight = this.ClientApi.Gui.WindowBounds.InnerHeight / 2;
         double legendHeight = (fullHeight * 2) / 3; // Use 2/3 of the height for the legend
         double iconsHeight = fullHeight / 3;
-        ElementBounds sortDropdownBounds = textInputBounds.BelowCopy(0, 8, 0, 0);
+        ElementBounds sortDropdownBounds = textInputBounds.BelowCopy(0, PanePadding, 0, 0);
 
         // Legend bounds
-        ElementBounds legendContainerBounds = sortDropdownBounds.BelowCopy(0, 8, 0, 0).WithFixedWidth(this.ContentWidth).WithFixedHeight(fullHeight);
+        ElementBounds legendContainerBounds = sortDropdownBounds.BelowCopy(0, PanePadding, 0, 0).WithFixedWidth(this.ContentWidth).WithFixedHeight(fullHeight);
         ElementBounds overrideLegendBounds = legendContainerBounds.WithFixedHeight(legendHeight);
-        ElementBounds iconsContainerBounds = overrideLegendBounds.BelowCopy(0, 8, 0, 0).WithFixedHeight(iconsHeight);
+        ElementBounds iconsContainerBounds = overrideLegendBounds.BelowCopy(0, PanePadding, 0, 0).WithFixedHeight(iconsHeight);
 
         // The legend container sits inside a clip region so rows scrolled past the inset are cut
         // off. The scrollbar is placed just right of that region.

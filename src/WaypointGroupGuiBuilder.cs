@@ -72,7 +72,7 @@ public static class WaypointGroupGuiBuilder
         // of 4, 4 and 2.
         var chunkedIcons = distinctOrderedIcons.Chunk(context.RowItemCount);
         // The first icon row starts one row height plus 4 below the title; each cell then advances
-        // by the icon size plus a 2-pixel gap, across and down.
+        // by the icon size plus RowItemPadding, across and down.
         var positionY = context.RowItemHeight + 4;
         
         foreach (var icons in chunkedIcons)
@@ -81,15 +81,15 @@ public static class WaypointGroupGuiBuilder
             foreach (var icon in icons)
             {
                 DrawIcon(context, container, waypointGroups, icon, positionX, positionY);
-                positionX += 2 + context.IconListItemHeight;
+                positionX += context.RowItemPadding + context.IconListItemHeight;
             }
-            positionY += 2 + context.IconListItemHeight;
+            positionY += context.RowItemPadding + context.IconListItemHeight;
         }
 
         // Draw Toggle All buttons at the very bottom of the icon list
-        var allButtonBounds = ElementBounds.Fixed(0, positionY + 4, context.ContentWidth / 2 - 2, 16);
-        // Each button takes half the content width less 2, and the second sits right of the first
-        // by ButtonPadding. Both handlers act only on press.
+        var allButtonBounds = ElementBounds.Fixed(0, positionY + 4, context.ContentWidth / 2 - context.ButtonPadding, 16);
+        // Each button takes half the content width less ButtonPadding, and the second sits right of
+        // the first by ButtonPadding. Both handlers act only on press.
         var showAllButton = new GuiElementToggleButton(context.ClientApi, "", Lang.Get("obdanix:waypoint-icons-toggle-all-on"), CairoFont.SmallButtonText(EnumButtonStyle.Normal), b => WaypointGroups_OnEnableAll(context, b), allButtonBounds, false);
         container.Add(showAllButton);
         var hideAllButton = new GuiElementToggleButton(context.ClientApi, "", Lang.Get("obdanix:waypoint-icons-toggle-all-off"), CairoFont.SmallButtonText(EnumButtonStyle.Normal), b => WaypointGroups_OnDisableAll(context, b), allButtonBounds.RightCopy(context.ButtonPadding), false);
