@@ -46,10 +46,10 @@ public class GuiElementColoredIcon(
             localContext.SetSourceRGBA(colorRgba);
             // With a size of 24 and 0.15 padding, each side gets a 3.6 margin and the icon is 16.8
             // across.
-            var paddingValue = (double)size * dialogContext.IconPaddingPercent;
-            var iconSize = (double)size - 2d * paddingValue;
+            var paddingValue = size * dialogContext.IconPaddingPercent;
+            var iconSize = size - 2d * paddingValue;
 
-            api.Gui.Icons.DrawIcon(localContext, icon, paddingValue, paddingValue, (float)iconSize, (float)iconSize, colorRgba);
+            api.Gui.Icons.DrawIcon(localContext, icon, paddingValue, paddingValue, iconSize, iconSize, colorRgba);
         }
 
         this.generateTexture(imageSurface, ref iconTexture);

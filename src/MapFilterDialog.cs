@@ -379,7 +379,7 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
         // Visible height is the legend's two thirds of half the window, and content height is one
         // row plus padding per group. For example, 20 groups give 20 * 26 = 520.
         float fullHeight = Convert.ToSingle(this.ClientApi.Gui.WindowBounds.InnerHeight / 2);
-        var rowHeightActual = Convert.ToSingle(waypointGroups.Count() * (RowItemHeight + RowItemPadding));
+        var rowHeightActual = Convert.ToSingle(waypointGroups.Count * (RowItemHeight + RowItemPadding));
 
         GuiElementScrollbar waypointGroupsScrollbar = composer.GetScrollbar(WaypointScrollbarKey);
         waypointGroupsScrollbar?.SetHeights(fullHeight * 2 / 3, rowHeightActual);
@@ -437,7 +437,7 @@ public class MapFilterDialog : GuiDialog, IMapFilterDialogContext
 
         // The container moves up by the scroll amount. Scrolling 52 puts it at -52, hiding two
         // 26-high rows above the clip.
-        container.Bounds.fixedY = 0 - scrollAmount; // This will scroll our container up or down
+        container.Bounds.fixedY = -scrollAmount; // This will scroll our container up or down
         container.Bounds.CalcWorldBounds();
     }
 

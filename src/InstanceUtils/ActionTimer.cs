@@ -24,9 +24,7 @@ public class ActionTimer
 
     public void Begin(string actionName)
     {
-        // cSpell:ignore stopw
-        var stopw = Stopwatch.StartNew();
-        actionStack.Push(new ActionTimerState(actionName, stopw));
+        actionStack.Push(new ActionTimerState(actionName, Stopwatch.StartNew()));
     }
 
     public void End()
@@ -74,7 +72,6 @@ public class ActionTimer
         return result;
     }
 
-    // cSpell:ignore Stopw
     private class ActionTimerState(string name, Stopwatch stopwatch)
     {
         public string Name { get; } = name;
