@@ -73,7 +73,7 @@ namespace Vintagestory.API.Common.Entities
         public double Y;
         public double Z;
 
-        public BlockPos AsBlockPos => new((int)Math.Floor(X), (int)Math.Floor(Y), (int)Math.Floor(Z));
+        public BlockPos AsBlockPos => new Vec3d(X, Y, Z).AsBlockPos;
 
         public double DistanceTo(Vec3d pos)
         {
